@@ -7,6 +7,11 @@ namespace Bralerio.AppServices.Messaging
     {
         private const string JsonMediaType = "application/json";
 
+        public JsonContent(object obj)
+            : this(JsonConvert.SerializeObject(obj))
+        {
+        }
+
         private JsonContent(string content)
             : base(content, System.Text.Encoding.UTF8, JsonMediaType)
         {

@@ -8,7 +8,6 @@
  */
 using System;
 using System.Timers;
-using Bralerio.Shared.VMGold.Common;
 using System.Collections.Generic;
 
 namespace Bralerio.AppServices.Messaging
