@@ -236,7 +236,7 @@ namespace Bralerio.AppServices.Messaging
             if (emailServerType == 0)
             {
                 mailMessage.Sender = mailMessage.From;
-                _MailSenderAddress = mailMessage.From.Address;
+                _MailSenderAddress = mailMessage.From?.Address;
             }
             if (showLogo)
             {
@@ -696,22 +696,22 @@ namespace Bralerio.AppServices.Messaging
                     sec = new Bralerio.Shared.Security();
                     for (int i = 0; i < dVue.Count; i++)
                     {
-                        if (dVue[0]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "86")
+                        if (dVue[i]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "86")
                             GMAILHost = Convert.ToString(Convert.ToString(dVue[i]["SettValue"]));
 
-                        if (dVue[0]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "87")
+                        if (dVue[i]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "87")
                             GMAILPort = Convert.ToString(Convert.ToString(dVue[i]["SettValue"]));
 
-                        if (dVue[0]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "88")
+                        if (dVue[i]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "88")
                             GMAILUserName = Convert.ToString(Convert.ToString(dVue[i]["SettValue"]));
 
-                        if (dVue[0]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "89")
+                        if (dVue[i]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "89")
                         {
                             GMAILPassword = Convert.ToString(Convert.ToString(dVue[i]["SettValue"]));
                             GMAILPassword = sec.Decrypt("DECRYPTION_KEY_PLACEHOLDER", GMAILPassword);
                         }
 
-                        if (dVue[0]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "94")
+                        if (dVue[i]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "94")
                             EnableSsl = Convert.ToBoolean(Convert.ToInt16(dVue[i]["SettValue"]));
                     }
                 }

@@ -139,7 +139,7 @@ namespace Bralerio.AppServices.Messaging
             else
                 SendfId = "YOUR_FCM_SENDER_ID";
             string Body = message;
-            System.Net.WebRequest tRequest = System.Net.WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+            System.Net.WebRequest tRequest = System.Net.WebRequest.Create(ConfigurationManager.AppSettings["FCMSendURL"]);
             tRequest.Method = "post";
             tRequest.ContentType = "application/json";
             tRequest.Headers.Add(string.Format("Authorization: key={0}", ServerId));
@@ -319,9 +319,9 @@ namespace Bralerio.AppServices.Messaging
                 string KEYID = "";
                 string TEAMID = "";
                 // The caller's key id, team id and bundle id are used only as a set. If any of
-                // them is an empty string, all three come from fixed values, with WMPRO choosing
-                // the bundle id.
-                if (KeyID != "" && TeamID != "" && BundleID != "")
+                // them is null or an empty string, all three come from fixed values, with WMPRO
+                // choosing the bundle id.
+                if (!string.IsNullOrEmpty(KeyID) && !string.IsNullOrEmpty(TeamID) && !string.IsNullOrEmpty(BundleID))
                 {
                     KEYID = KeyID;
                      TEAMID = TeamID;

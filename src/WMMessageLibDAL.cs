@@ -109,7 +109,7 @@ namespace Bralerio.AppServices.Messaging
 
                             objMail.SendMailMessage(objWMMessageLogInfo.From, objWMMessageLogInfo.To, objWMMessageLogInfo.Bcc,
                                 CCEmails, wmMessageInfo.Subject, wmMessageInfo.Message, wmMessageInfo.mailAttachment, objWMMessageLogInfo.ReplyToID);
-
+                            isOperationSucessfull = !objMail.MailResponse.Contains("ERROR");
 
 
                             if (objWMMessageLogInfo.LogID != 0)

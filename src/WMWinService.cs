@@ -108,11 +108,16 @@ namespace Bralerio.AppServices.Messaging
                         {
                             try
                             {
-                                // After sending, From is replaced with the address Mail reports;
-                                // StatusResp is written only when sending throws.
+                                // After sending, From is replaced with the address Mail reports and
+                                // StatusResp holds Mail's response; an entry whose response holds
+                                // ERROR stays pending ("P").
                                 mail.SendMailMessage(messageLogInfo.From, messageLogInfo.To, "", "", messageLogInfo.Subject, messageLogInfo.Message, null, messageLogInfo.ReplyToID);
                                 messageLogInfo.From = mail.FromMailAddress;
                                 messageLogInfo.StatusFlag = "S";
+                                messageLogInfo.StatusResp = mail.MailResponse;
+                                if (mail.MailResponse.Contains("ERROR"))
+                                    messageLogInfo.StatusFlag = "P";
+                                mail.MailResponse = "";
                             }
                             catch (Exception e)
                             {
@@ -155,6 +160,7 @@ namespace Bralerio.AppServices.Messaging
                         {
                             try
                             {
+                                strResult = string.Empty;
                                 // Starts as "F", so an entry with neither an iOS token nor an
                                 // Android token is stored as failed.
                                 messageLogInfo.StatusFlag = "F";

@@ -25,7 +25,7 @@ namespace Bralerio.AppServices.Messaging.Common
 
             try
             {
-                httpWReq = WebRequest.Create("https://api.falconide.com/falconapi/web.send.rest");
+                httpWReq = WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["MailAPIURL"]);
                 httpWReq.Method = "POST";
 
                 string content = HttpUtility.UrlEncode(messageInputInfo.EMailBody);
