@@ -37,7 +37,10 @@ servers() {
       --bind-address=127.0.0.1 >"$run/mariadb.log" 2>&1 &
     wait_port 3307
   fi
-  mariadb --socket="$run/mariadb.sock" -uroot <src/Schema/WMMessaging.sql
+  # The tests start from a fresh schema; the service and the example keep the log they find.
+  if [ "${1:-}" = fresh ] || ! mariadb --socket="$run/mariadb.sock" -uroot -e 'USE WMMessaging' 2>/dev/null; then
+    mariadb --socket="$run/mariadb.sock" -uroot <src/Schema/WMMessaging.sql
+  fi
   if ! (exec 3<>/dev/tcp/127.0.0.1/2525) 2>/dev/null; then
     /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$run/mailbox" \
       >"$run/smtp.log" 2>&1 &
@@ -62,7 +65,7 @@ prepare() {
 
 case "${1:-}" in
   test)
-    install; servers
+    install; servers fresh
     dotnet build -v q -nologo tests
     out=tests/bin/Debug/net48
     prepare "$top/$out"
