@@ -36,10 +36,12 @@ namespace Bralerio.AppServices.Messaging
 
         /// <summary>
         /// Makes an HttpContext with a session holding UserID 1 the current one of this thread. The
-        /// settings are then read from web.config in appFolder, which ends with a separator.
+        /// settings are then read from web.config in appFolder.
         /// </summary>
         public static void SetUpContext(string appFolder)
         {
+            // The application's path ends with a separator, as the code appends names to it.
+            appFolder = appFolder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             AppDomain.CurrentDomain.SetData(".appPath", appFolder);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             // Mono's web server marks its domains so; without it Mono reads <exe>.config, not web.config.
