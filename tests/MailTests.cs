@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace Bralerio.AppServices.Messaging.Tests
+{
+    public class MailTests
+    {
+        private static bool Send(string to, string text, int serverType = 0, string subject = "Statement")
+        {
+            Helper.Start();
+            return new WMMessageLibDAL().SendMail(new List<WMMessageInfo> {
+                new WMMessageInfo { To = to, Subject = subject, Message = text, EmailServerType = serverType } });
+        }
+
+        [Fact]
+        public void SendMailSendsThroughTheConfiguredSmtpServerAndLogsSent()
+        {
+            string text = Helper.Unique("Your statement");
+            Assert.True(Send("client@example.com", text));
+            Assert.Contains("To: client@example.com", Helper.Mail(text));
+            Assert.StartsWith("S||advisor@bralerio.test|client@example.com|", Helper.Log(text));
+        }
+
+        [Fact]
+        public void ServerTypeOneGoesToTheMailApiAndAnErrorAnswerKeepsTheEntryPending()
+        {
+            string text = Helper.Unique("Through the API");
+            Assert.True(Send("client@example.com", text, 1));
+            Assert.Matches("^S\\|\\{\"status\":\"success\",\"message_id\":\"[0-9a-f]{32}\"", Helper.Log(text));
+
+            string noSubject = Helper.Unique("No subject");
+            Assert.False(Send("client@example.com", noSubject, 1, subject: ""));
+            Assert.StartsWith("P|{\"status\":\"ERROR\",\"message\":\"subject is missing\"}", Helper.Log(noSubject));
+        }
+
+        [Fact]
+        public void ServerTypeTwoUsesTheUsersSmtpSettingsWithTheDecryptedPassword()
+        {
+            string text = Helper.Unique("Through the user's server");
+            Assert.True(Send("client@example.com", text, 2));
+            Assert.NotNull(Helper.Mail(text));
+
+            // A NULL first row (the host) leaves the port and the rest read; the host falls back to the configuration's.
+            string noHost = Helper.Unique("No host setting");
+            using (Helper.Setting(86, null))
+                Assert.True(Send("client@example.com", noHost, 2));
+            Assert.NotNull(Helper.Mail(noHost));
+
+            string badPassword = Helper.Unique("Undecryptable password");
+            using (Helper.Setting(89, "not base64!"))
+                Assert.False(Send("client@example.com", badPassword, 2));
+            Assert.StartsWith("P|ERROR ", Helper.Log(badPassword));
+
+            string wrongPort = Helper.Unique("Wrong port");
+            using (Helper.Setting(87, "1"))
+                Assert.False(Send("client@example.com", wrongPort, 2));
+            Assert.Null(Helper.Mail(wrongPort));
+        }
+
+        [Fact]
+        public void SenderAndBccFollowTheSettings()
+        {
+            // 45 = 0: the address of setting 6, copied in Bcc while 84 is 1.
+            string text = Helper.Unique("Sender from setting 6");
+            Assert.True(Send("client@example.com", text));
+            Assert.EndsWith("|advisor@bralerio.test|client@example.com|advisor@bralerio.test", Helper.Log(text));
+
+            string noCopy = Helper.Unique("No copy");
+            using (Helper.Setting(84, "0"))
+                Assert.True(Send("client@example.com", noCopy));
+            Assert.EndsWith("|advisor@bralerio.test|client@example.com|", Helper.Log(noCopy));
+
+            // 45 = 1: the no-reply address made from setting 44, never copied.
+            string noReply = Helper.Unique("No-reply sender");
+            using (Helper.Setting(45, "1"))
+                Assert.True(Send("client@example.com", noReply));
+            Assert.EndsWith("|noreply.bralerio@portal.example|client@example.com|", Helper.Log(noReply));
+            Assert.Contains("From: \"Bralerio Advisors\" <noreply.bralerio@portal.example>", Helper.Mail(noReply));
+        }
+
+        [Fact]
+        public void DemoSessionSendsToTheSessionsOwnAddress()
+        {
+            string text = Helper.Unique("Demo");
+            Helper.Start();
+            System.Web.HttpContext.Current.Session["IsDemo"] = true;
+            System.Web.HttpContext.Current.Session["UserEmail"] = "demo.user@example.com";
+            Assert.True(new WMMessageLibDAL().SendMail(new List<WMMessageInfo> {
+                new WMMessageInfo { To = "client@example.com", Cc = "cc@example.com", Subject = "Statement", Message = text } }));
+            Assert.Contains("To: demo.user@example.com", Helper.Mail(text));
+            Assert.DoesNotContain("cc@example.com", Helper.Mail(text));
+        }
+    }
+}
