@@ -57,9 +57,9 @@ servers() {
   fi
 }
 
-# Lays the key, and the folder Mail writes its send log to, beside a built program.
+# Lays the key, and the folders Mail and Notification write their logs to, beside a built program.
 prepare() {
-  mkdir -p "$1/CertificateIOS" "$1/D:/WindowsServices/Scheduler_log/Batch1"
+  mkdir -p "$1/CertificateIOS" "$1/D:/WindowsServices/Scheduler_log/Batch1" "$1/ErrorLog"
   cp "$run/CertificateIOS/0.p8" "$1/CertificateIOS/0.p8"
 }
 

@@ -80,11 +80,7 @@ namespace Bralerio.Shared.DataAccess
             MySqlCommand command = new MySqlCommand(commandText.Trim().Replace(".dbo.", "."), connection);
             command.CommandType = commandType;
             if (commandType != CommandType.StoredProcedure)
-            {
-                foreach (IDbDataParameter parameter in parameters ?? new IDbDataParameter[0])
-                    command.Parameters.AddWithValue(parameter.ParameterName, ValueOf(parameter));
                 return command;
-            }
             MySqlCommandBuilder.DeriveParameters(command);
             foreach (MySqlParameter procedureParameter in command.Parameters)
             {
