@@ -32,7 +32,7 @@ wait_port() {
 servers() {
   mkdir -p "$run/mailbox/"{tmp,new,cur} "$run/CertificateIOS"
   if ! (exec 3<>/dev/tcp/127.0.0.1/3307) 2>/dev/null; then
-    [ -d "$run/mariadb/mysql" ] || mariadb-install-db --user=root --datadir="$run/mariadb" >/dev/null
+    [ -d "$run/mariadb/mysql" ] || mariadb-install-db --user=root --datadir="$run/mariadb" >/dev/null 2>&1
     mariadbd --user=root --datadir="$run/mariadb" --socket="$run/mariadb.sock" --port=3307 \
       --bind-address=127.0.0.1 >"$run/mariadb.log" 2>&1 &
     wait_port 3307
