@@ -18,7 +18,8 @@ namespace Bralerio.AppServices.Messaging.Tests
             string text = Helper.Unique("Your statement");
             Assert.True(Send("client@example.com", text));
             Assert.Contains("To: client@example.com", Helper.Mail(text));
-            Assert.StartsWith("S||advisor@bralerio.test|client@example.com|", Helper.Log(text));
+            // 45 = 0: the address of setting 6, copied in Bcc while 84 is 1.
+            Assert.Equal("S||advisor@bralerio.test|client@example.com|advisor@bralerio.test", Helper.Log(text));
         }
 
         [Fact]
@@ -60,11 +61,6 @@ namespace Bralerio.AppServices.Messaging.Tests
         [Fact]
         public void SenderAndBccFollowTheSettings()
         {
-            // 45 = 0: the address of setting 6, copied in Bcc while 84 is 1.
-            string text = Helper.Unique("Sender from setting 6");
-            Assert.True(Send("client@example.com", text));
-            Assert.EndsWith("|advisor@bralerio.test|client@example.com|advisor@bralerio.test", Helper.Log(text));
-
             string noCopy = Helper.Unique("No copy");
             using (Helper.Setting(84, "0"))
                 Assert.True(Send("client@example.com", noCopy));

@@ -60,8 +60,6 @@ while (true)
         return (200, "Error: invalid user name or password");
     if (string.IsNullOrWhiteSpace(query["to"]) || string.IsNullOrWhiteSpace(query["text"]))
         return (200, "Error: number and text are required");
-    if (smsSent >= smsLimit)
-        return (200, "Error: credit exhausted");
     smsSent++;
     return (200, $"MessageSent GUID=\"{Guid.NewGuid()}\"");
 }
