@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace Bralerio.AppServices.Messaging.Tests
@@ -56,6 +57,20 @@ namespace Bralerio.AppServices.Messaging.Tests
             using (Helper.Setting(87, "1"))
                 Assert.False(Send("client@example.com", wrongPort, 2));
             Assert.Null(Helper.Mail(wrongPort));
+        }
+
+        [Fact]
+        public void AFileEncryptedOrDecryptedOverALongerOneHoldsOnlyTheNewContent()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Helper.Unique("security").Replace(' ', '-'))).FullName;
+            string plain = Path.Combine(dir, "plain.txt"), encrypted = Path.Combine(dir, "encrypted.bin"), decrypted = Path.Combine(dir, "decrypted.txt");
+            File.WriteAllText(plain, "SMTP password");
+            File.WriteAllText(encrypted, new string('x', 1000));
+            File.WriteAllText(decrypted, new string('x', 1000));
+            var security = new Bralerio.Shared.Security();
+            security.EncryptFile256("DECRYPTION_KEY_PLACEHOLDER", plain, encrypted);
+            security.DecryptFile256("DECRYPTION_KEY_PLACEHOLDER", encrypted, decrypted);
+            Assert.Equal("SMTP password", File.ReadAllText(decrypted));
         }
 
         [Fact]

@@ -499,7 +499,7 @@ namespace Bralerio.Shared
             {
 
                 inputStreamFile = OpenFile(fileNameInput, FileMode.Open, FileAccess.Read);
-                outputStreamFile = OpenFile(fileNameOutput, FileMode.OpenOrCreate, FileAccess.Write);
+                outputStreamFile = OpenFile(fileNameOutput, FileMode.Create, FileAccess.Write);
 
                 encryptedMemoryStream = EncryptStream256(strKey, inputStreamFile);
                 encryptedMemoryStream.WriteTo(outputStreamFile);
@@ -527,7 +527,7 @@ namespace Bralerio.Shared
             try
             {
                 inputStreamFile = OpenFile(fileNameInput, FileMode.Open, FileAccess.Read);
-                outputStreamFile = OpenFile(fileNameOutput, FileMode.OpenOrCreate, FileAccess.Write);
+                outputStreamFile = OpenFile(fileNameOutput, FileMode.Create, FileAccess.Write);
 
                 decryptedMemoryStream = DecryptStream256(strKey, inputStreamFile);
                 decryptedMemoryStream.WriteTo(outputStreamFile);
