@@ -15,6 +15,25 @@ namespace Bralerio.AppServices.Messaging
                                         ? response
                                          : ApnsResponseReason.Unknown;
 
+        [JsonConverter(typeof(UnixMillisecondsConverter))]
         public DateTimeOffset? Timestamp { get; set; }
+    }
+
+    /// <summary>
+    /// Reads the timestamp APNs gives as milliseconds since 1970; a date text or null reads as before
+    /// </summary>
+    internal class UnixMillisecondsConverter : JsonConverter<DateTimeOffset?>
+    {
+        public override DateTimeOffset? ReadJson(JsonReader reader, Type objectType, DateTimeOffset? existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            if (reader.TokenType == JsonToken.Integer)
+                return DateTimeOffset.FromUnixTimeMilliseconds(Convert.ToInt64(reader.Value));
+            return serializer.Deserialize<DateTimeOffset?>(reader);
+        }
+
+        public override void WriteJson(JsonWriter writer, DateTimeOffset? value, JsonSerializer serializer)
+        {
+            writer.WriteValue(value?.ToUnixTimeMilliseconds());
+        }
     }
 }

@@ -37,6 +37,11 @@ namespace Bralerio.AppServices.Messaging
         /// it only reflects the most recent call.
         /// </summary>
         private string strIOSResponse = "";
+
+        /// <summary>
+        /// One client serves every pushMessage call, so repeated pushes reuse its connections.
+        /// </summary>
+        private static readonly System.Net.Http.HttpClient apnsHttpClient = new System.Net.Http.HttpClient(new System.Net.Http.WinHttpHandler());
         #endregion
 
 
@@ -84,8 +89,8 @@ namespace Bralerio.AppServices.Messaging
             {
                 string Body = message;
                 // time_to_live is in seconds, so 2419200 is 28 days; the time field carries the
-                // local send time as text.
-                string postData = "{\"collapse_key\":\"gcm_message\",\"time_to_live\":2419200,\"delay_while_idle\":false,\"data\": { \"message\" : \"" + Body + "\",\"time\": \"" + System.DateTime.Now.ToString() + "\"},\"registration_ids\":[\"" + strQueryString + "\"]}";
+                // local send time as text. The message is escaped as a JSON string.
+                string postData = "{\"collapse_key\":\"gcm_message\",\"time_to_live\":2419200,\"delay_while_idle\":false,\"data\": { \"message\" : \"" + HttpUtility.JavaScriptStringEncode(Body) + "\",\"time\": \"" + System.DateTime.Now.ToString() + "\"},\"registration_ids\":[\"" + strQueryString + "\"]}";
                 byte[] bytes = System.Text.Encoding.UTF8.GetBytes(postData);
                 System.Net.WebRequest tRequest = System.Net.WebRequest.Create("https://android.googleapis.com/gcm/send");
 
@@ -181,11 +186,12 @@ namespace Bralerio.AppServices.Messaging
 
         /// <summary>
         /// Sends one alert through the binary APNs gateway on port 2195, over a TLS socket
-        /// authenticated with a client certificate. It returns "S" on every path, because each
-        /// failure is either written to debug output or ends in the outer catch.
+        /// authenticated with a client certificate. It returns "S" once the frame is written, and
+        /// "F" when the handshake, the write or any earlier step fails.
         /// </summary>
         internal string pushMessage_old(string deviceId, string message, int IFAId,int WMPRO)
         {
+            TcpClient client = null;
             try
             {
                 // Spaces are stripped so that a token given in grouped form, such as "ab12 cd34",
@@ -214,7 +220,7 @@ namespace Bralerio.AppServices.Messaging
                 // than in the current user's profile.
                 X509Certificate2 clientCertificate = new X509Certificate2(certificatePath, certificatePassword, X509KeyStorageFlags.MachineKeySet);
                 X509Certificate2Collection certificatesCollection = new X509Certificate2Collection(clientCertificate);
-                TcpClient client = new TcpClient(hostname, port);
+                client = new TcpClient(hostname, port);
                 // ValidateServerCertificate decides during the handshake whether the gateway's
                 // certificate is accepted; a false return makes AuthenticateAsClient throw
                 // AuthenticationException.
@@ -223,12 +229,13 @@ namespace Bralerio.AppServices.Messaging
                 //try to authenticate
                 try
                 {
-                    sslStream.AuthenticateAsClient(hostname, certificatesCollection, SslProtocols.Default, false);
+                    sslStream.AuthenticateAsClient(hostname, certificatesCollection, SslProtocols.Tls12, false);
                 }
                 catch (AuthenticationException)
                 {
                     Console.WriteLine("Authentication failed");
                     client.Close();
+                    return "F";
                 }
 
                 string json = "";
@@ -261,13 +268,12 @@ namespace Bralerio.AppServices.Messaging
 
 
                 Debug.WriteLine("during testing via device!");
-                json = "{\"aps\":{\"alert\":\"" + msg + "\",\"content-available\":\"1\",\"badge\":" + badge + ",\"sound\":\"mailsent.wav\"},\"acme1\":\"bar\",\"acme2\":42}";
+                json = "{\"aps\":{\"alert\":\"" + HttpUtility.JavaScriptStringEncode(msg) + "\",\"content-available\":\"1\",\"badge\":" + badge + ",\"sound\":\"mailsent.wav\"},\"acme1\":\"bar\",\"acme2\":42}";
                 
-                writer.Write((byte)0); //First byte of payload length; (big-endian first byte)
-                // The length goes out as a zero high byte followed by the low byte of json.Length,
-                // which can represent lengths from 0 to 255.
-                writer.Write((byte)json.Length); //payload length (big-endian second byte)
+                // The length is that of the payload's UTF-8 bytes, high byte first.
                 byte[] bPayload = Encoding.UTF8.GetBytes(json);
+                writer.Write((byte)(bPayload.Length >> 8)); //First byte of payload length; (big-endian first byte)
+                writer.Write((byte)bPayload.Length); //payload length (big-endian second byte)
                 writer.Write(bPayload);
                 writer.Flush();
                 byte[] array = memoryStream.ToArray();
@@ -282,6 +288,8 @@ namespace Bralerio.AppServices.Messaging
                 catch
                 {
                     Debug.WriteLine("Write failed buddy!!");
+                    client.Close();
+                    return "F";
                 }
                
                 client.Close();
@@ -291,6 +299,8 @@ namespace Bralerio.AppServices.Messaging
             }
             catch
             {
+                client?.Close();
+                return "F";
             }
             return "S";
         }
@@ -344,7 +354,7 @@ namespace Bralerio.AppServices.Messaging
                     TeamId = TEAMID
                 };
 
-                var apns = ApnsClient.CreateUsingJwt(new System.Net.Http.HttpClient(new System.Net.Http.WinHttpHandler()), options);
+                var apns = ApnsClient.CreateUsingJwt(apnsHttpClient, options);
                 var push = new ApplePush(ApplePushType.Alert)
                     .AddAlert("title", message)
                     .AddToken(devicetocken);
@@ -395,9 +405,8 @@ namespace Bralerio.AppServices.Messaging
             return "S";
         }
         /// <summary>
-        /// Converts a hex string two characters at a time, so "0aFF" becomes {0x0A, 0xFF}. Null or
-        /// odd-length input returns null. A non-hex pair ends the loop, and the array is returned
-        /// with that byte and all later bytes left at 0.
+        /// Converts a hex string two characters at a time, so "0aFF" becomes {0x0A, 0xFF}. Null,
+        /// odd-length input or a non-hex pair returns null.
         /// </summary>
         private byte[] HexString2Bytes(string hexString)
         {
@@ -422,7 +431,7 @@ namespace Bralerio.AppServices.Messaging
             }
             catch (Exception)
             {
-
+                return null;
             }
             return bytes;
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Xunit;
 
@@ -37,6 +38,14 @@ namespace Bralerio.AppServices.Messaging.Tests
             Assert.False(Send(new WMMessageInfo { ToIOS = "not-a-device-token", Message = badToken }));
             Assert.Contains("BadDeviceToken", Helper.Log(badToken));
             Assert.StartsWith("F|", Helper.Log(badToken));
+        }
+
+        [Fact]
+        public void AnApnsErrorWithItsTimestampInMillisecondsIsRead()
+        {
+            var payload = Newtonsoft.Json.JsonConvert.DeserializeObject<ApnsErrorResponsePayload>("{\"reason\":\"Unregistered\",\"timestamp\":1766059200000}");
+            Assert.Equal(ApnsResponseReason.Unregistered, payload.Reason);
+            Assert.Equal(new DateTimeOffset(2025, 12, 18, 12, 0, 0, TimeSpan.Zero), payload.Timestamp);
         }
     }
 }
