@@ -483,6 +483,7 @@ namespace Bralerio.AppServices.Messaging
                     GMAIL.Credentials = new NetworkCredential(GMAILUserName, GMAILPassword);
                     GMAIL.EnableSsl = EnableSsl;
                     GMAIL.Send(mailMessage);
+                    GMAIL.Dispose();
                 }
                 catch (Exception gmailEx)
                 {
@@ -505,7 +506,15 @@ namespace Bralerio.AppServices.Messaging
                 }
             }
 
-            File.WriteAllText(@"D:\WindowsServices\Scheduler_log\Batch1\" + DateTime.Now.ToString("ddMMyyyyHHmm") + "SMTPSENDERRR.LOG", stext.ToString());
+            // The trace of each send of a minute is added to that minute's file; a trace that
+            // cannot be written, as when the folder is missing, leaves the send's result as it is.
+            try
+            {
+                File.AppendAllText(@"D:\WindowsServices\Scheduler_log\Batch1\" + DateTime.Now.ToString("ddMMyyyyHHmm") + "SMTPSENDERRR.LOG", stext.ToString());
+            }
+            catch { }
+            mailMessage.Dispose();
+            mSmtpClient.Dispose();
 
         }
         #endregion Method SendMail
@@ -742,6 +751,7 @@ namespace Bralerio.AppServices.Messaging
             CreateDataConfig createDataConfig = null;
             DataTable appModesdt = null;
             DataView dVue = null;
+            int userId = 0;
             try
             {
                 if (signature == null)
@@ -752,10 +762,14 @@ namespace Bralerio.AppServices.Messaging
                     spObj = spFactoryObj.GetConfigurationSettingsBridge(VMGoldConfigurationSettings.WealthMagicSettings);
                     //Assumption is - Default Application Configuration - AppModeID should always be - 4
                     //ie Web Application Mode
-                    appModesdt = spObj.GetSettings(Convert.ToInt32(HttpContext.Current.Session["UserID"]), 4);
+                    try
+                    { userId = Convert.ToInt32(HttpContext.Current.Session["UserID"]); }
+                    catch
+                    { userId = 1; }
+                    appModesdt = spObj.GetSettings(userId, 4);
                     dVue = appModesdt.DefaultView;
                     dVue.RowFilter = "SettMastID IN(6,7,8,9,10,11,12)";
-                    if (dVue.Count > 1)
+                    if (dVue.Count > 2)
                     {
                         signature.Append("<br>");
                         signature.Append(Convert.ToString(dVue[2]["SettValue"]));

@@ -75,6 +75,7 @@ namespace Bralerio.AppServices.Messaging
                             objWMMessageLogInfo.StatusFlag = "P";
                             objWMMessageLogInfo.Bcc = wmMessageInfo.Bcc;
 
+                            CCEmails = "";
                             if (wmMessageInfo.Cc != null)
                                 CCEmails = Convert.ToString(wmMessageInfo.Cc).Trim(',');
 
@@ -100,8 +101,7 @@ namespace Bralerio.AppServices.Messaging
                             objMail.EmailServerType = objWMMessageLogInfo.EmailServerType = wmMessageInfo.EmailServerType;
 
                             //For logo parameter 
-                            if (!wmMessageInfo.ShowLogo)
-                                objMail.ShowLogo = false;
+                            objMail.ShowLogo = wmMessageInfo.ShowLogo;
 
 
                             objWMMessageLogInfo.LogID = objWMMessageLogDAL.SaveLog(objWMMessageLogInfo);
@@ -271,6 +271,7 @@ namespace Bralerio.AppServices.Messaging
 
                         foreach (WMMessageInfo wmMessageInfo in wmMessageInfoList)
                         {
+                            notificationQueueID = string.Empty;
                             objWMMessageLogInfo = new WMMessageLogInfo();
 
                             objWMMessageLogInfo.MembID = wmMessageInfo.MembID;

@@ -124,6 +124,10 @@ namespace Bralerio.AppServices.Messaging
                     {
                         statusResponse = "SOTS balance is exausted";
                     }
+                    else
+                    {
+                        statusResponse = "SUCCESS";
+                    }
 
 
                 }

@@ -1,16 +1,18 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Bralerio.AppServices.Messaging.Tests
 {
     public class MailTests
     {
-        private static bool Send(string to, string text, int serverType = 0, string subject = "Statement")
+        private static bool Send(string to, string text, int serverType = 0, string subject = "Statement", string[] attachments = null)
         {
             Helper.Start();
             return new WMMessageLibDAL().SendMail(new List<WMMessageInfo> {
-                new WMMessageInfo { To = to, Subject = subject, Message = text, EmailServerType = serverType } });
+                new WMMessageInfo { To = to, Subject = subject, Message = text, EmailServerType = serverType, mailAttachment = attachments } });
         }
 
         [Fact]
@@ -33,6 +35,13 @@ namespace Bralerio.AppServices.Messaging.Tests
             string noSubject = Helper.Unique("No subject");
             Assert.False(Send("client@example.com", noSubject, 1, subject: ""));
             Assert.StartsWith("P|{\"status\":\"ERROR\",\"message\":\"subject is missing\"}", Helper.Log(noSubject));
+
+            // Base64 "+/8=": its plus sign reaches the API as a plus sign.
+            string attachment = Path.Combine(Path.GetTempPath(), "statement.bin");
+            File.WriteAllBytes(attachment, new byte[] { 0xFB, 0xFF });
+            string attached = Helper.Unique("With an attachment");
+            Assert.True(Send("client@example.com", attached, 1, attachments: new[] { attachment }));
+            Assert.StartsWith("S|{\"status\":\"success\"", Helper.Log(attached));
         }
 
         [Fact]
@@ -87,6 +96,55 @@ namespace Bralerio.AppServices.Messaging.Tests
                 Assert.True(Send("client@example.com", noReply));
             Assert.EndsWith("|noreply.bralerio@portal.example|client@example.com|", Helper.Log(noReply));
             Assert.Contains("From: \"Bralerio Advisors\" <noreply.bralerio@portal.example>", Helper.Mail(noReply));
+        }
+
+        [Fact]
+        public void EachMailOfABatchGoesToItsOwnCopiesOnly()
+        {
+            string first = Helper.Unique("With a copy"), second = Helper.Unique("Without a copy");
+            Helper.Start();
+            Assert.True(new WMMessageLibDAL().SendMail(new List<WMMessageInfo> {
+                new WMMessageInfo { To = "client@example.com", Cc = "cc@example.com", Subject = "Statement", Message = first },
+                new WMMessageInfo { To = "other@example.com", Subject = "Statement", Message = second } }));
+            Assert.Contains("cc@example.com", Helper.Mail(first));
+            Assert.DoesNotContain("cc@example.com", Helper.Mail(second));
+        }
+
+        [Fact]
+        public void ALogoMailIsSentWhenOnlyTwoSignatureSettingsExist()
+        {
+            // User 2 has only settings 6 and 7 of the signature's 6 to 12.
+            Helper.Query("INSERT IGNORE INTO UserSettings (UserID, AppModeID, SettMastID, SettValue) VALUES (2, 4, 6, 'second.advisor@bralerio.test'), (2, 4, 7, 'Second Advisor')");
+            string text = Helper.Unique("Two signature settings");
+            Helper.Start();
+            System.Web.HttpContext.Current.Session["UserID"] = 2;
+            Assert.True(new WMMessageLibDAL().SendMail(new List<WMMessageInfo> {
+                new WMMessageInfo { To = "client@example.com", Subject = "Statement", Message = text, ShowLogo = true } }));
+            Assert.NotNull(Helper.Mail(text));
+        }
+
+        [Fact]
+        public void EachSendOfAMinuteKeepsItsTraceAndAMissingTraceFolderFailsNoSend()
+        {
+            string folder = Path.Combine(Environment.CurrentDirectory, "D:", "WindowsServices", "Scheduler_log", "Batch1");
+            string first = Helper.Unique("First traced"), second = Helper.Unique("Second traced");
+            Assert.True(Send("client@example.com", first));
+            Assert.True(Send("client@example.com", second));
+            string traces = string.Concat(Directory.GetFiles(folder).Select(File.ReadAllText));
+            Assert.Contains(first, traces);
+            Assert.Contains(second, traces);
+
+            string noFolder = Helper.Unique("No trace folder");
+            Directory.Move(folder, folder + ".away");
+            try
+            {
+                Assert.True(Send("client@example.com", noFolder));
+            }
+            finally
+            {
+                Directory.Move(folder + ".away", folder);
+            }
+            Assert.StartsWith("S|", Helper.Log(noFolder));
         }
 
         [Fact]

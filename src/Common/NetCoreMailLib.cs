@@ -58,7 +58,7 @@ namespace Bralerio.AppServices.Messaging.Common
                             var mData = File.ReadAllBytes(filepath);
                             var encodedContent = Convert.ToBase64String(mData);
                             var fileName = Path.GetFileName(filepath);
-                            postData = postData + "&files[" + HttpUtility.UrlEncode(fileName) + "]=" + encodedContent;
+                            postData = postData + "&files[" + HttpUtility.UrlEncode(fileName) + "]=" + HttpUtility.UrlEncode(encodedContent);
                         }
                     }
                 }

@@ -4,7 +4,8 @@
  *   SMS gateway  GET /sms/send?username&password&sender&to&text -> MessageSent GUID="<new guid>",
  *                or an error line; GET /sms/balance?username&password -> Limit='<n>',Used='<sent>'
  *   FCM          POST /fcm/send, Authorization: key=<key>, {"to":..,"notification":{"body":..}}
- *   mail API     POST /falconapi/web.send.rest, a form with api_key, from, recipients, subject, content
+ *   mail API     POST /falconapi/web.send.rest, a form with api_key, from, recipients, subject, content,
+ *                and files[NAME] fields holding base64
  *   APNs         POST /3/device/<token>: the bearer JWT's ES256 signature checked against the .p8 key,
  *                the apns-topic header and the token (64 hex digits); 200 with an apns-id, else
  *                400/403 {"reason":..}
@@ -80,6 +81,9 @@ while (true)
     string missing = new[] { "api_key", "from", "recipients", "subject", "content" }.FirstOrDefault(k => string.IsNullOrEmpty(form[k]));
     if (missing != null)
         return (200, $"{{\"status\":\"ERROR\",\"message\":\"{missing} is missing\"}}");
+    string badFile = form.AllKeys.FirstOrDefault(k => k != null && k.StartsWith("files[") && !Regex.IsMatch(form[k], "^[A-Za-z0-9+/]*={0,2}$"));
+    if (badFile != null)
+        return (200, $"{{\"status\":\"ERROR\",\"message\":\"{badFile} is not base64\"}}");
     return (200, $"{{\"status\":\"success\",\"message_id\":\"{Guid.NewGuid():N}\",\"recipients\":\"{form["recipients"]}\"}}");
 }
 
