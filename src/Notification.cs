@@ -87,10 +87,9 @@ namespace Bralerio.AppServices.Messaging
                 strSenderId = "YOUR_GCM_SENDER_ID";
             try
             {
-                string Body = message;
                 // time_to_live is in seconds, so 2419200 is 28 days; the time field carries the
                 // local send time as text. The message is escaped as a JSON string.
-                string postData = "{\"collapse_key\":\"gcm_message\",\"time_to_live\":2419200,\"delay_while_idle\":false,\"data\": { \"message\" : \"" + HttpUtility.JavaScriptStringEncode(Body) + "\",\"time\": \"" + System.DateTime.Now.ToString() + "\"},\"registration_ids\":[\"" + strQueryString + "\"]}";
+                string postData = "{\"collapse_key\":\"gcm_message\",\"time_to_live\":2419200,\"delay_while_idle\":false,\"data\": { \"message\" : \"" + HttpUtility.JavaScriptStringEncode(message) + "\",\"time\": \"" + System.DateTime.Now.ToString() + "\"},\"registration_ids\":[\"" + strQueryString + "\"]}";
                 byte[] bytes = System.Text.Encoding.UTF8.GetBytes(postData);
                 System.Net.WebRequest tRequest = System.Net.WebRequest.Create("https://android.googleapis.com/gcm/send");
 
@@ -111,8 +110,6 @@ namespace Bralerio.AppServices.Messaging
                 System.IO.StreamReader tReader = new System.IO.StreamReader(dataStream);
 
                 result = tReader.ReadToEnd();
-                System.Net.HttpWebResponse httpWebResponse = (HttpWebResponse)tResponse;
-                string StatusCode = httpWebResponse.StatusCode.ToString();
                 tReader.Close();
                 dataStream.Close();
                 tResponse.Close();
@@ -132,28 +129,27 @@ namespace Bralerio.AppServices.Messaging
         /// </summary>
         public string SendMessage(string deviceId, string message, string ServerKey = "", string SenderID = "")
         {
-            string ServerId = "";
-            string SendfId = "";
+            string strServerKey = "";
+            string strSenderId = "";
             if (!string.IsNullOrEmpty(ServerKey))
-                ServerId = ServerKey;
+                strServerKey = ServerKey;
             else
-                ServerId = "YOUR_FCM_SERVER_KEY";
+                strServerKey = "YOUR_FCM_SERVER_KEY";
 
             if (!string.IsNullOrEmpty(SenderID))
-                SendfId = SenderID;
+                strSenderId = SenderID;
             else
-                SendfId = "YOUR_FCM_SENDER_ID";
-            string Body = message;
+                strSenderId = "YOUR_FCM_SENDER_ID";
             System.Net.WebRequest tRequest = System.Net.WebRequest.Create(ConfigurationManager.AppSettings["FCMSendURL"]);
             tRequest.Method = "post";
             tRequest.ContentType = "application/json";
-            tRequest.Headers.Add(string.Format("Authorization: key={0}", ServerId));
-            tRequest.Headers.Add(string.Format("Sender: id={0}", SendfId));
+            tRequest.Headers.Add(string.Format("Authorization: key={0}", strServerKey));
+            tRequest.Headers.Add(string.Format("Sender: id={0}", strSenderId));
 
             // Serialized by JavaScriptSerializer into {"to":..., "notification":{"body":...,
             // "title":"", "icon":"myicon"}}; the serializer handles JSON escaping of deviceId and
             // message.
-            var NewMessageID = new
+            var fcmMessage = new
             {
                 to = deviceId,
                 notification = new
@@ -166,7 +162,7 @@ namespace Bralerio.AppServices.Messaging
 
             JavaScriptSerializer oSerializer = new JavaScriptSerializer();
             // serialize the json object into string.  
-            string sJSON = oSerializer.Serialize(NewMessageID);
+            string sJSON = oSerializer.Serialize(fcmMessage);
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(sJSON);
             tRequest.ContentLength = bytes.Length;
             System.IO.Stream dataStream = tRequest.GetRequestStream();
@@ -197,7 +193,6 @@ namespace Bralerio.AppServices.Messaging
                 // Spaces are stripped so that a token given in grouped form, such as "ab12 cd34",
                 // becomes the continuous hex string HexString2Bytes expects.
                 string deviceToken = deviceId.Replace(" ", "");
-                string _deviceToken = deviceToken;
                 int port = 2195;
                 string hostname = "gateway.push.apple.com";
 
@@ -250,25 +245,17 @@ namespace Bralerio.AppServices.Messaging
                 writer.Write((byte)32); //The deviceId length (big-endian second byte)
                 //The deviceId, which needs to be re-written as binary data,
                 //not as a base64 string.
-                byte[] deviceTokenBinary = HexString2Bytes(_deviceToken);
+                byte[] deviceTokenBinary = HexString2Bytes(deviceToken);
                 // Only prints the token bytes to the console; the frame itself is written on the
                 // next line.
                 WriteMultiLineByteArray(deviceTokenBinary);
                 writer.Write(deviceTokenBinary);
 
-                string msg = "";
-                string badge = "";
                 // The badge count is fixed at 20 for every message.
                 int MessageCount = 20;
 
-
-                msg = message;
-                badge = MessageCount.ToString();
-
-
-
                 Debug.WriteLine("during testing via device!");
-                json = "{\"aps\":{\"alert\":\"" + HttpUtility.JavaScriptStringEncode(msg) + "\",\"content-available\":\"1\",\"badge\":" + badge + ",\"sound\":\"mailsent.wav\"},\"acme1\":\"bar\",\"acme2\":42}";
+                json = "{\"aps\":{\"alert\":\"" + HttpUtility.JavaScriptStringEncode(message) + "\",\"content-available\":\"1\",\"badge\":" + MessageCount + ",\"sound\":\"mailsent.wav\"},\"acme1\":\"bar\",\"acme2\":42}";
                 
                 // The length is that of the payload's UTF-8 bytes, high byte first.
                 byte[] bPayload = Encoding.UTF8.GetBytes(json);
@@ -322,8 +309,7 @@ namespace Bralerio.AppServices.Messaging
 
             try
             {
-                string noSpaceString = deviceId.Replace(" ", "");
-                string devicetocken = noSpaceString;
+                string deviceToken = deviceId.Replace(" ", "");
                 string CertFilePath = GetIOSAPNSCertificate(IFAId);
                 string BUNDLEID = "";
                 string KEYID = "";
@@ -357,7 +343,7 @@ namespace Bralerio.AppServices.Messaging
                 var apns = ApnsClient.CreateUsingJwt(apnsHttpClient, options);
                 var push = new ApplePush(ApplePushType.Alert)
                     .AddAlert("title", message)
-                    .AddToken(devicetocken);
+                    .AddToken(deviceToken);
 
                 // The send is awaited inside the try so that its failures are caught below and
                 // become "F".
@@ -383,9 +369,9 @@ namespace Bralerio.AppServices.Messaging
                     }
                 }
             }
-            catch (Exception ert)
+            catch (Exception ex)
             {
-                strIOSResponse = ert.Message;
+                strIOSResponse = ex.Message;
 
                 // Failures while writing the log, such as a missing folder, are ignored, so the
                 // method still returns "F" with the exception message in IOSResponse.
@@ -393,9 +379,9 @@ namespace Bralerio.AppServices.Messaging
                 {
                     using (StreamWriter logFile = new StreamWriter(outPutFileName, true))
                     {
-                        logFile.WriteLine(ert.Message);
-                        logFile.WriteLine(ert.InnerException);
-                        logFile.WriteLine(ert.StackTrace);
+                        logFile.WriteLine(ex.Message);
+                        logFile.WriteLine(ex.InnerException);
+                        logFile.WriteLine(ex.StackTrace);
                     }
                 }
                 catch { }
