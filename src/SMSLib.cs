@@ -55,10 +55,10 @@ namespace Bralerio.AppServices.Messaging
         #region Private Variables
         /// <summary>
         /// After a successful send, statusResponse holds the value quoted in the gateway's reply
-        /// and smsurlreresponse holds the full request URL.
+        /// and smsURLReqResponse holds the full request URL.
         /// </summary>
         private string statusResponse = string.Empty;
-        private string smsurlreresponse = string.Empty;
+        private string smsURLReqResponse = string.Empty;
         private string dBInUse = null;
         private string dBKey = null;
         private string senderID = string.Empty;
@@ -115,12 +115,12 @@ namespace Bralerio.AppServices.Messaging
         {
             set
             {
-                smsurlreresponse = value;
+                smsURLReqResponse = value;
 
             }
             get
             {
-                return smsurlreresponse;
+                return smsURLReqResponse;
             }
         }
         // dbInUse
@@ -162,7 +162,7 @@ namespace Bralerio.AppServices.Messaging
                 // Cleared first because one instance can serve a whole batch, and a failed send
                 // must not report the values of the previous message.
                 statusResponse = string.Empty;
-                smsurlreresponse = string.Empty;
+                smsURLReqResponse = string.Empty;
 
                 sendSMSURL = ConfigurationManager.AppSettings[SEND_SMS_URL_KEY];
                 // HtmlDecode turns entity-encoded characters stored in the setting, such as &amp;,
@@ -188,7 +188,7 @@ namespace Bralerio.AppServices.Messaging
 
                 if (smsurlresponse.StartsWith("MessageSent"))
                 {
-                    smsurlreresponse = sendSMSURL;
+                    smsURLReqResponse = sendSMSURL;
                     isSMSSent = true;
 
                     if (smsurlresponse.Contains("GUID"))
@@ -274,25 +274,22 @@ namespace Bralerio.AppServices.Messaging
         /// in finally even when reading fails, and the WebException for error status codes
         /// propagates to the caller.
         /// </summary>
-        private string SendWebRequest(string webRequest)
+        private string SendWebRequest(string requestURL)
         {
             WebResponse webResponse = null;
             Stream objStream = null;
             StreamReader objReader = null;
             HttpWebRequest webRequestObject = null;
-            StringBuilder ContentBuffer = null;
             string strResponse = string.Empty;
 
             try
             {
 
-                webRequestObject = (HttpWebRequest)WebRequest.Create(webRequest);
+                webRequestObject = (HttpWebRequest)WebRequest.Create(requestURL);
                 webResponse = webRequestObject.GetResponse();
                 objStream = webResponse.GetResponseStream();
                 objReader = new StreamReader(objStream);
-                ContentBuffer = new StringBuilder();
-                ContentBuffer.Append(objReader.ReadToEnd());
-                strResponse = ContentBuffer.ToString();
+                strResponse = objReader.ReadToEnd();
                 objStream.Close();
             }
             catch
@@ -308,7 +305,6 @@ namespace Bralerio.AppServices.Messaging
                 }
                 webResponse = null;
                 objReader = null;
-                ContentBuffer = null;
             }
 
             return strResponse;
@@ -322,8 +318,8 @@ namespace Bralerio.AppServices.Messaging
         public string GetSenderID()
         {
             IConfigurationSettingsBridgeExtended iConfigSettings = null;
-            ConfigurationSettingsBridgeFactory configSettingsBridgeFactoty = null;
-            CreateDataConfig cfKeyVal = null;
+            ConfigurationSettingsBridgeFactory configSettingsBridgeFactory = null;
+            CreateDataConfig createDataConfig = null;
             DataTable dTabConfigData = null;
             DataView dview = null;
             int iUserId = 0;
@@ -331,13 +327,13 @@ namespace Bralerio.AppServices.Messaging
             string strSenderID = null;
             try
             {
-                cfKeyVal = new CreateDataConfig();
+                createDataConfig = new CreateDataConfig();
                 if (dBInUse == null)
-                    configSettingsBridgeFactoty = new ConfigurationSettingsBridgeFactory(cfKeyVal.GetDataConfigObject());
+                    configSettingsBridgeFactory = new ConfigurationSettingsBridgeFactory(createDataConfig.GetDataConfigObject());
                 else
-                    configSettingsBridgeFactoty = new ConfigurationSettingsBridgeFactory(cfKeyVal.GetDataConfigObject(dBInUse, dBKey));
+                    configSettingsBridgeFactory = new ConfigurationSettingsBridgeFactory(createDataConfig.GetDataConfigObject(dBInUse, dBKey));
 
-                iConfigSettings = configSettingsBridgeFactoty.GetConfigurationSettingsBridgeExtended(VMGoldConfigurationSettings.VMGOLD);
+                iConfigSettings = configSettingsBridgeFactory.GetConfigurationSettingsBridgeExtended(VMGoldConfigurationSettings.VMGOLD);
 
                 // Get UserID from Session
 
@@ -402,9 +398,9 @@ namespace Bralerio.AppServices.Messaging
             {
                 // The data config object is disposed on every path, including when a lookup
                 // throws.
-                if (cfKeyVal != null)
+                if (createDataConfig != null)
                 {
-                    cfKeyVal.DisposeDataConfigObject();
+                    createDataConfig.DisposeDataConfigObject();
                 }
                 dTabConfigData = null;
                 dview = null;
