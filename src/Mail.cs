@@ -166,7 +166,7 @@ namespace Bralerio.AppServices.Messaging
         /// Gets or Sets IFAEmailID
         /// </summary>
         /// <value>Email Sender ID</value>
-        internal string IFAEmaiID { get; set; }
+        internal string IFAEmailID { get; set; }
 
         /// <summary>
         /// Gets or Sets mailresponse from DCSMHMAILER
@@ -214,10 +214,9 @@ namespace Bralerio.AppServices.Messaging
             string filePath = "";
             LinkedResource mailLogo = null;
             string FromMail = "";
-            string[] ccPrecise = null;
-            string[] charsToTrim = null;
+            string[] ccAddresses = null;
             bool ccBcc = true;
-            string _MailSenderAddress = "";
+            string mailSenderAddress = "";
 
             if (stext == null)
                 stext = new StringBuilder();
@@ -236,7 +235,7 @@ namespace Bralerio.AppServices.Messaging
             if (emailServerType == 0)
             {
                 mailMessage.Sender = mailMessage.From;
-                _MailSenderAddress = mailMessage.From?.Address;
+                mailSenderAddress = mailMessage.From?.Address;
             }
             if (showLogo)
             {
@@ -285,16 +284,16 @@ namespace Bralerio.AppServices.Messaging
             {
                 FromMail = FromMailAddress;
             }
-            if (string.IsNullOrEmpty(_MailSenderAddress))
+            if (string.IsNullOrEmpty(mailSenderAddress))
             {
-                _MailSenderAddress = FromMail;
+                mailSenderAddress = FromMail;
             }
             if (FromMail != null && FromMail != "")
             {
                 if (EmailSenderName != "")
-                    mailMessage.From = new MailAddress(_MailSenderAddress, EmailSenderName);
+                    mailMessage.From = new MailAddress(mailSenderAddress, EmailSenderName);
                 else
-                    mailMessage.From = new MailAddress(_MailSenderAddress, FromMail);
+                    mailMessage.From = new MailAddress(mailSenderAddress, FromMail);
             }
 
             mailMessage.To.Add(new MailAddress(to));
@@ -315,7 +314,7 @@ namespace Bralerio.AppServices.Messaging
                     {
                         if (bcc != FromMail)
                         {
-                            if (!FromMail.ToString().Contains("noreply"))
+                            if (!FromMail.Contains("noreply"))
                             {
                                 mailMessage.Bcc.Add(new MailAddress(FromMail));
                                 BCCEmailIDs = bcc + "," + FromMail;
@@ -324,7 +323,7 @@ namespace Bralerio.AppServices.Messaging
                     }
                     else
                     {
-                        if (!FromMail.ToString().Contains("noreply") && (FromMail != cc))
+                        if (!FromMail.Contains("noreply") && (FromMail != cc))
                         {
                             mailMessage.Bcc.Add(new MailAddress(FromMail));
                             BCCEmailIDs = FromMail;
@@ -340,8 +339,8 @@ namespace Bralerio.AppServices.Messaging
 
             if (cc != null && cc != string.Empty)
             {
-                charsToTrim = cc.Trim(new char[] { ',' }).Split(',');
-                foreach (string address in charsToTrim)
+                ccAddresses = cc.Trim(new char[] { ',' }).Split(',');
+                foreach (string address in ccAddresses)
                     mailMessage.CC.Add(new MailAddress(address));
             }
             mailMessage.Subject = subject;
@@ -570,9 +569,7 @@ namespace Bralerio.AppServices.Messaging
                             eMailAdd = Convert.ToString(dVue[i]["SettValue"]);
                             if (eMailAdd.Contains(","))
                             {
-                                System.Collections.ArrayList myArrayList = new System.Collections.ArrayList();
-                                myArrayList.AddRange(eMailAdd.Split(','));
-                                eMailAdd = myArrayList[0].ToString();
+                                eMailAdd = eMailAdd.Split(',')[0];
                             }
                             fromMailAddress = eMailAdd;
                         }
@@ -595,8 +592,8 @@ namespace Bralerio.AppServices.Messaging
                     }
                     if (EmailSenderID == "")
                     {
-                        if (IFAEmaiID != null && IFAEmaiID != "")
-                            EmailSenderID = IFAEmaiID;
+                        if (IFAEmailID != null && IFAEmailID != "")
+                            EmailSenderID = IFAEmailID;
                         else
                             EmailSenderID = "support@portal.example";
                     }
@@ -682,7 +679,6 @@ namespace Bralerio.AppServices.Messaging
             DataTable appModesdt = null;
             DataView dVue = null;
             int userId = 0;
-            bool CCBCC = true;
             Bralerio.Shared.Security sec = null;
             try
             {
@@ -706,17 +702,17 @@ namespace Bralerio.AppServices.Messaging
                     for (int i = 0; i < dVue.Count; i++)
                     {
                         if (dVue[i]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "86")
-                            GMAILHost = Convert.ToString(Convert.ToString(dVue[i]["SettValue"]));
+                            GMAILHost = Convert.ToString(dVue[i]["SettValue"]);
 
                         if (dVue[i]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "87")
-                            GMAILPort = Convert.ToString(Convert.ToString(dVue[i]["SettValue"]));
+                            GMAILPort = Convert.ToString(dVue[i]["SettValue"]);
 
                         if (dVue[i]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "88")
-                            GMAILUserName = Convert.ToString(Convert.ToString(dVue[i]["SettValue"]));
+                            GMAILUserName = Convert.ToString(dVue[i]["SettValue"]);
 
                         if (dVue[i]["SettValue"] != DBNull.Value && dVue[i]["SettValue"].ToString() != "" && Convert.ToString(dVue[i]["SettMastID"]) == "89")
                         {
-                            GMAILPassword = Convert.ToString(Convert.ToString(dVue[i]["SettValue"]));
+                            GMAILPassword = Convert.ToString(dVue[i]["SettValue"]);
                             GMAILPassword = sec.Decrypt("DECRYPTION_KEY_PLACEHOLDER", GMAILPassword);
                         }
 

@@ -105,7 +105,7 @@ namespace Bralerio.AppServices.Messaging
 
 
                             objWMMessageLogInfo.LogID = objWMMessageLogDAL.SaveLog(objWMMessageLogInfo);
-                            objMail.IFAEmaiID = wmMessageInfo.IFAEmailID;
+                            objMail.IFAEmailID = wmMessageInfo.IFAEmailID;
 
                             objMail.SendMailMessage(objWMMessageLogInfo.From, objWMMessageLogInfo.To, objWMMessageLogInfo.Bcc,
                                 CCEmails, wmMessageInfo.Subject, wmMessageInfo.Message, wmMessageInfo.mailAttachment, objWMMessageLogInfo.ReplyToID);
@@ -317,7 +317,7 @@ namespace Bralerio.AppServices.Messaging
                                 if (pushResult != null)
                                 {
                                     objWMMessageLogInfo.StatusFlag = pushResult.Result;
-                                    isOperationSucessfull = pushResult.Result == "S" ? true : false;
+                                    isOperationSucessfull = pushResult.Result == "S";
                                 }
                             }
 
@@ -428,8 +428,7 @@ namespace Bralerio.AppServices.Messaging
                     us = new UrlshortenerService(init);
                     Google.Apis.Urlshortener.v1.Data.Url url = new Url();
                     url.LongUrl = longURL;
-                    var doit = us.Url.Insert(url).Execute();
-                    shortURL = doit.Id;
+                    shortURL = us.Url.Insert(url).Execute().Id;
                 }
             }
             catch
