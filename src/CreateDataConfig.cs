@@ -99,7 +99,7 @@ namespace Bralerio.AppServices.Messaging
                 dataLib = new Bralerio.Shared.DataAccess.DataLib(dataSourceKey,
                                                                         ConfigurationSettings.AppSettings["ConfigFilePath"]);
 
-                dataLib.DBInUse = Convert.ToString(dbName);
+                dataLib.DBInUse = dbName;
 
                 dataLib.GetConnection();
 
@@ -147,7 +147,7 @@ namespace Bralerio.AppServices.Messaging
                         dbKey = System.Configuration.ConfigurationManager.AppSettings["DBSourceKey"];
                 }
                 dataLib = new Bralerio.Shared.DataAccess.DataLib(dbKey, System.Configuration.ConfigurationManager.AppSettings["ConfigFilePath"]);
-                dataLib.DBInUse = Convert.ToString(dbName);
+                dataLib.DBInUse = dbName;
                 dataLib.DataSourceKey = dbKey;
                 dataLib.GetConnection();
 

@@ -170,10 +170,10 @@ namespace Bralerio.AppServices.Messaging
                                     // IFAId 0 is passed, so its per-IFA key lookup checks
                                     // CertificateIOS\0.p8, and Result blocks until the APNs call
                                     // finishes.
-                                    System.Threading.Tasks.Task<string> StatusFlag = noti.pushMessage(messageLogInfo.ToIOS, messageLogInfo.Message, 0, messageLogInfo.KeyID_Noti, messageLogInfo.TeamID, messageLogInfo.BundleID, messageLogInfo.WMPRO);
-                                    if (StatusFlag != null)
+                                    System.Threading.Tasks.Task<string> pushResult = noti.pushMessage(messageLogInfo.ToIOS, messageLogInfo.Message, 0, messageLogInfo.KeyID_Noti, messageLogInfo.TeamID, messageLogInfo.BundleID, messageLogInfo.WMPRO);
+                                    if (pushResult != null)
                                     {
-                                        messageLogInfo.StatusFlag = StatusFlag.Result;
+                                        messageLogInfo.StatusFlag = pushResult.Result;
                                     }
                                 }
                                 if (messageLogInfo.To != null && messageLogInfo.To != "")

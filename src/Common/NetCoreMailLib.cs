@@ -54,10 +54,9 @@ namespace Bralerio.AppServices.Messaging.Common
                     {
                         if (attachmentPath != null)
                         {
-                            var filepath = Convert.ToString(attachmentPath);
-                            var mData = File.ReadAllBytes(filepath);
+                            var mData = File.ReadAllBytes(attachmentPath);
                             var encodedContent = Convert.ToBase64String(mData);
-                            var fileName = Path.GetFileName(filepath);
+                            var fileName = Path.GetFileName(attachmentPath);
                             postData = postData + "&files[" + HttpUtility.UrlEncode(fileName) + "]=" + HttpUtility.UrlEncode(encodedContent);
                         }
                     }
