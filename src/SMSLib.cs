@@ -168,8 +168,8 @@ namespace Bralerio.AppServices.Messaging
                 // HtmlDecode turns entity-encoded characters stored in the setting, such as &amp;,
                 // back into the literal characters of the URL.
                 sendSMSURL = HttpUtility.HtmlDecode(sendSMSURL);
-                username = Convert.ToString(ConfigurationManager.AppSettings[SMS_GATE_USER_NAME]);
-                password = Convert.ToString(ConfigurationManager.AppSettings[SMS_GATE_PASSWORD]);
+                username = ConfigurationManager.AppSettings[SMS_GATE_USER_NAME];
+                password = ConfigurationManager.AppSettings[SMS_GATE_PASSWORD];
                 // GetSenderID has to run before the next line because it is what loads
                 // smsbrandname. The sender id itself falls back to the SMSGateSenderId app
                 // setting.
@@ -237,8 +237,8 @@ namespace Bralerio.AppServices.Messaging
                 CheckBalURL = HttpUtility.HtmlDecode(CheckBalURL);
 
                 //Get Username and Password from Config Settings
-                username = Convert.ToString(ConfigurationManager.AppSettings[SMS_GATE_USER_NAME]);
-                password = Convert.ToString(ConfigurationManager.AppSettings[SMS_GATE_PASSWORD]);
+                username = ConfigurationManager.AppSettings[SMS_GATE_USER_NAME];
+                password = ConfigurationManager.AppSettings[SMS_GATE_PASSWORD];
 
                 //Replace USERNAME & PASSWORD for URL
                 CheckBalURL = CheckBalURL.Replace(USER_NAME, username);
@@ -385,7 +385,7 @@ namespace Bralerio.AppServices.Messaging
                         smsbrandname = "";
                 }
                 if (strSenderID == null || strSenderID == "")
-                    strSenderID = Convert.ToString(ConfigurationManager.AppSettings[SMS_GATE_SENDER_ID]);
+                    strSenderID = ConfigurationManager.AppSettings[SMS_GATE_SENDER_ID];
 
                 return strSenderID;
             }

@@ -77,7 +77,7 @@ namespace Bralerio.AppServices.Messaging
 
                             CCEmails = "";
                             if (wmMessageInfo.Cc != null)
-                                CCEmails = Convert.ToString(wmMessageInfo.Cc).Trim(',');
+                                CCEmails = wmMessageInfo.Cc.Trim(',');
 
                             objWMMessageLogInfo.Cc = CCEmails;
 
@@ -418,17 +418,17 @@ namespace Bralerio.AppServices.Messaging
         private string GetShortURL(string longURL)
         {
             string shortURL = string.Empty;
-            UrlshortenerService us = null;
+            UrlshortenerService urlshortenerService = null;
             try
             {
-                if (us == null)
+                if (urlshortenerService == null)
                 {
                     var init = new BaseClientService.Initializer();
-                    init.ApiKey = Convert.ToString(ConfigurationManager.AppSettings["URLShortnerAPIKey"]);
-                    us = new UrlshortenerService(init);
+                    init.ApiKey = ConfigurationManager.AppSettings["URLShortnerAPIKey"];
+                    urlshortenerService = new UrlshortenerService(init);
                     Google.Apis.Urlshortener.v1.Data.Url url = new Url();
                     url.LongUrl = longURL;
-                    shortURL = us.Url.Insert(url).Execute().Id;
+                    shortURL = urlshortenerService.Url.Insert(url).Execute().Id;
                 }
             }
             catch
