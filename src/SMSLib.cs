@@ -13,7 +13,6 @@ using System.Configuration;
 using System.Data;
 using System.Net;
 using System.IO;
-using System.Text;
 using System.Web;
 using System.Text.RegularExpressions;
 
